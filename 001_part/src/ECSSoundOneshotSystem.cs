@@ -9,6 +9,9 @@ public partial struct ECSSoundOneshotSystem : ISystem
 {
     EntityQuery q;
 
+    // Requests of one type whose positions lie within this distance of a cluster's first request merge.
+    const float ClusterRadius = 5f;
+
     public void OnCreate(ref SystemState state)
     {
         q = state.GetEntityQuery(ComponentType.ReadOnly<SoundRequest>());
@@ -19,6 +22,8 @@ public partial struct ECSSoundOneshotSystem : ISystem
     // 클러스터 계산용 구조체(유니티 버전 의존 X)
     struct Cluster
     {
+        public SfxType type;
+        public float3 first;
         public float3 sumPos;
         public float sumVol, sumPitch;
         public int count;
@@ -37,6 +42,39 @@ public partial struct ECSSoundOneshotSystem : ISystem
             sumPitch += r.pitch > 0 ? r.pitch : 0f;
             count++;
         }
+    }
+
+    public void OnUpdate(ref SystemState state)
+    {
+        var requests = q.ToComponentDataArray<SoundRequest>(Allocator.Temp);
+        var clusters = new NativeList<Cluster>(Allocator.Temp);
+
+        // Each request joins the first cluster of its type whose first request is near, else starts one.
+        for (int i = 0; i < requests.Length; i++)
+        {
+            var r = requests[i];
+            int c = 0;
+            while (c < clusters.Length &&
+                   (clusters[c].type != r.type || DistSq(clusters[c].first, r.position) > ClusterRadius * ClusterRadius))
+                c++;
+            if (c == clusters.Length) clusters.Add(new Cluster { type = r.type, first = r.position });
+
+            var cluster = clusters[c];
+            cluster.Add(r);
+            clusters[c] = cluster;
+        }
+
+        var audio = AudioManager3D.Instance;
+        if (audio != null && audio.Ready)
+        {
+            for (int c = 0; c < clusters.Length; c++)
+                audio.Play(clusters[c].type, ToVec3(clusters[c].center), clusters[c].avgVolume, clusters[c].avgPitch);
+        }
+
+        // Requests are destroyed whether or not they were heard, so none plays twice.
+        state.EntityManager.DestroyEntity(q);
+        requests.Dispose();
+        clusters.Dispose();
     }
 
     // 거리 제곱 계산

@@ -17,13 +17,15 @@ public partial struct EnemySpawnSystem : ISystem
         double now = state.WorldUnmanaged.Time.ElapsedTime;
         var ecb = new EntityCommandBuffer(Allocator.Temp);
 
-        // Gather target point positions
+        // Gather target point positions and entities
         var pointPositions = new NativeList<float3>(Allocator.Temp);
-        foreach (var ltw in SystemAPI.Query<RefRO<LocalToWorld>>()
-                     .WithAll<BaseTargetPoint>())
+        var pointEntities = new NativeList<Entity>(Allocator.Temp);
+        foreach (var (ltw, point) in SystemAPI.Query<RefRO<LocalToWorld>>()
+                     .WithAll<BaseTargetPoint>().WithEntityAccess())
         {
             float3 p = ltw.ValueRO.Position;
             pointPositions.Add(p);              // copies into the list's array
+            pointEntities.Add(point);
         }
         // AsArray gives a view over the list's memory, so pointPositions must stay alive until the
         // loop ends. It is disposed only after playback.
@@ -53,7 +55,7 @@ public partial struct EnemySpawnSystem : ISystem
                 // Only current position of the spawner is considered
                 float3 spawnerPos = ltw.ValueRO.Position;
                 // Skip unless at least one point is within range
-                if (MinDistanceSq(spawnerPos, points) > spawnerData.maxRange * spawnerData.maxRange)
+                if (math.distancesq(spawnerPos, points[NearestIndex(spawnerPos, points)]) > spawnerData.maxRange * spawnerData.maxRange)
                 {
                     // Squared distances are compared to avoid a square root. For example, maxRange
                     // 10 is tested against 100. When maxRange is 0 or less, or no target points
@@ -105,6 +107,13 @@ public partial struct EnemySpawnSystem : ISystem
                     Rotation = rot,
                     Scale = UnityEngine.Random.Range(0.9f, 1.1f)
                 });
+
+                // The nearest target point becomes the first target; with none, the prefab's is kept.
+                if (points.Length > 0)
+                {
+                    int nearest = NearestIndex(idealWorldPos, points);
+                    ecb.SetComponent(e, new EntityTracking { target = pointEntities[nearest], targetPosition = points[nearest] });
+                }
             }
 
             // Count only finite spawners
@@ -122,14 +131,16 @@ public partial struct EnemySpawnSystem : ISystem
 
         // Dispose points array
         pointPositions.Dispose();
+        pointEntities.Dispose();
     }
 
-    // Helper function to calculate the minimum distance squared of a Position
-    // from a given array of positions, assuming the array is not empty
-    private static float MinDistanceSq(float3 p,
+    // Helper function to find the index of the position nearest to a Position
+    // in a given array of positions, assuming the array is not empty
+    private static int NearestIndex(float3 p,
                                     NativeArray<float3> points)
     {
         // The caller checks that points.Length is greater than 0, so index 0 exists.
+        int nearest = 0;
         float minSq = math.distancesq(p, points[0]);
         for (int i = 1; i < points.Length; ++i)
         {
@@ -137,8 +148,9 @@ public partial struct EnemySpawnSystem : ISystem
             if (d < minSq)
             {
                 minSq = d;
+                nearest = i;
             }
         }
-        return minSq;
+        return nearest;
     }
 }
