@@ -275,7 +275,6 @@ namespace UnityEngine.UIElements
 
     public class ChangeEvent<T>
     {
-        public T previousValue { get; init; }
         public T newValue { get; init; }
     }
 
@@ -295,7 +294,7 @@ namespace UnityEngine.UIElements
             {
                 var previous = current;
                 SetValueWithoutNotify(value);
-                if (previous != current) changed?.Invoke(new ChangeEvent<float> { previousValue = previous, newValue = current });
+                if (previous != current) changed?.Invoke(new ChangeEvent<float> { newValue = current });
             }
         }
 
