@@ -16,8 +16,8 @@ public class EnemyTests
     {
         using var world = Scene.NewWorld();
         var em = world.EntityManager;
-        var near = em.CreateEntity(new BaseTargetPoint(), new LocalToWorld { Position = new float3(10, 0, 0) });
         em.CreateEntity(new BaseTargetPoint(), new LocalToWorld { Position = new float3(100, 0, 0) });
+        var near = em.CreateEntity(new BaseTargetPoint(), new LocalToWorld { Position = new float3(10, 0, 0) });
         var prefab = em.CreateEntity(new Prefab(), new Enemy(), new LocalTransform(), new EntityTracking());
         em.CreateEntity(new EnemySpawner { Prefab = prefab, amount = 3, saturation = 2, timing = 1, range = 4 }, Origin);
         // No point lies within its maxRange, so it never spawns.
