@@ -352,11 +352,13 @@ namespace Unity.Entities
 
         public T GetExistingSystemManaged<T>() where T : SystemBase => (T)roots.SelectMany(g => g.Systems).FirstOrDefault(s => s is T);
 
-        // Advances the time, then runs the initialization, simulation and presentation groups.
+        // Advances the time, runs the initialization, simulation and presentation groups, then the visual
+        // effects play the frame's events.
         public void Update(float deltaTime)
         {
             Time = new TimeData { ElapsedTime = Time.ElapsedTime + deltaTime, DeltaTime = deltaTime };
             foreach (var group in roots) group.Update();
+            UnityEngine.VFX.VisualEffect.UpdateAll();
         }
 
         public void Dispose()
@@ -469,6 +471,9 @@ namespace Unity.Entities
             }
             return entity;
         }
+
+        // Baking runs once here, so there is no later change to bake again for.
+        public T DependsOn<T>(T dependency) where T : UnityEngine.Object => dependency;
 
         public void AddComponent<T>(Entity e) where T : struct, IComponentData => manager.AddComponent<T>(e);
         public void AddComponent<T>(Entity e, T component) where T : struct, IComponentData => manager.AddComponentData(e, component);

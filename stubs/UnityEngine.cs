@@ -231,17 +231,49 @@ namespace UnityEngine.Scripting
 
 namespace UnityEngine.VFX
 {
-    // Keeps the properties set on it and prints each event it is sent, with them.
+    // Values that travel with one event.
+    public class VFXEventAttribute
+    {
+        internal readonly SortedDictionary<string, object> values = new();
+
+        public void SetFloat(string name, float value) => values[name] = value;
+        public void SetInt(string name, int value) => values[name] = value;
+        public void SetVector3(string name, Vector3 value) => values[name] = value;
+    }
+
+    // Keeps the properties set on it. As in the engine, an event waits for the effects' update at the end
+    // of the frame (World.Update), then prints with the properties as they are then and its own attributes.
     public class VisualEffect : Component
     {
+        static readonly List<VisualEffect> waiting = new();
         readonly SortedDictionary<string, object> properties = new();
+        readonly List<(string name, SortedDictionary<string, object> attributes)> events = new();
 
         public void SetFloat(string name, float value) => properties[name] = value;
         public void SetInt(string name, int value) => properties[name] = value;
         public void SetVector3(string name, Vector3 value) => properties[name] = value;
 
-        public void SendEvent(string eventName) =>
-            Console.WriteLine(FormattableString.Invariant($"VisualEffect {gameObject.name}: {eventName} {string.Join(" ", properties.Select(p => $"{p.Key}={p.Value}"))}"));
+        public VFXEventAttribute CreateVFXEventAttribute() => new();
+
+        public void SendEvent(string eventName) => SendEvent(eventName, null);
+
+        // The attribute's values are copied, so it may be reused for the next event.
+        public void SendEvent(string eventName, VFXEventAttribute eventAttribute)
+        {
+            if (events.Count == 0) waiting.Add(this);
+            events.Add((eventName, new(eventAttribute?.values ?? new())));
+        }
+
+        internal static void UpdateAll()
+        {
+            foreach (var vfx in waiting)
+            {
+                foreach (var (name, attributes) in vfx.events)
+                    Console.WriteLine(FormattableString.Invariant($"VisualEffect {vfx.gameObject.name}: {name} {string.Join(" ", vfx.properties.Concat(attributes).Select(p => $"{p.Key}={p.Value}"))}"));
+                vfx.events.Clear();
+            }
+            waiting.Clear();
+        }
     }
 }
 

@@ -28,8 +28,9 @@ public class AuthoringTests
         var plain = SceneLoader.Load<ClimbAuthoring>("NotClimbable", ("markAsClimb", false));
         plain.gameObject.AddComponent<BaseDamageTriggerAuthoring>();
         var gravity = new GameObject("Gravity").AddComponent<GravitySettingsAuthoring>();
+        var unassigned = new GameObject("Unassigned").AddComponent<TriggerBoxAuthoring>();
 
-        var e = BakingUtility.BakeGameObjects(world, box.gameObject, plain.gameObject, gravity.gameObject);
+        var e = BakingUtility.BakeGameObjects(world, box.gameObject, plain.gameObject, gravity.gameObject, unassigned.gameObject);
 
         var baked = world.Get<Box>(e[0]);
         Assert.Equal(new float3(1, 2, 0), baked.position);
@@ -41,6 +42,7 @@ public class AuthoringTests
         Assert.True(world.EntityManager.HasComponent<BaseDamageTrigger>(e[1]));
         var g = world.Get<GravitySettings>(e[2]);
         Assert.Equal((9.81f, 60f, 0.01f, 0f), (g.acceleration, g.maxFallSpeed, g.groundSnap, g.footOffset));
+        Assert.False(world.EntityManager.HasComponent<Box>(e[3]));
     }
 
     [Fact]

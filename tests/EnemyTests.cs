@@ -70,6 +70,7 @@ public class EnemyTests
         em.CreateEntity(new GravitySettings { acceleration = 10, maxFallSpeed = 5, groundSnap = 0.1f });
         em.CreateEntity(new Ground(), Flat(new float3(0, -0.5f, 0), new float3(50, 0.5f, 50), new float3(0, 1, 0)));
         var enemy = Walker(em, new float3(0, 5, 0), new float3(100, 0, 0));
+        var part = em.CreateEntity(new EntityBody { Parent = enemy }, new LocalTransform());
 
         // After one second uncapped gravity would give -10.
         for (int i = 0; i < 20; i++) world.Update(0.05f);
@@ -81,6 +82,8 @@ public class EnemyTests
         Assert.Equal(0f, position.y);
         Assert.Equal(0f, world.Get<CombatEntity>(enemy).velocityY);
         Assert.Equal(1f, world.Get<CombatEntity>(enemy).alignment, 3);
+        // A non-root part turns with the enemy, so its local rotation is none.
+        Assert.Equal(1f, math.abs(world.Get<LocalTransform>(part).Rotation.value.w), 3);
     }
 
     [Fact]

@@ -283,6 +283,7 @@ public partial struct EntityMoverSystem : ISystem
             
             // 리셋(같이 꺾이는 현상 방지)
             entity.position = transform.Position;
+            entity.rotation = transform.Rotation;
 
             // ---- alignment compute ----
             float3 currentFwd =  math.forward(entity.bodyRotation); // world

@@ -58,15 +58,16 @@ public class ExplosionVFXSystem : SystemBase
             }
         }
 
-        // Each explosion overwrites the shared Position, Strength and Type properties before its
-        // own OnExplode event, so this order must be kept.
+        // Events play at the effect's next update, so each OnExplode carries its own Position,
+        // Strength and Type as event attributes. SendEvent copies them, so one attribute serves all.
+        var attribute = _vfx.CreateVFXEventAttribute();
         for (int i = 0; i < _explosions.Length; i++)
         {
             var explosion = _explosions[i];
-            _vfx.SetVector3("Position", explosion.position);
-            _vfx.SetFloat("Strength", explosion.strength);
-            _vfx.SetInt("Type", explosion.type);
-            _vfx.SendEvent("OnExplode");
+            attribute.SetVector3("Position", explosion.position);
+            attribute.SetFloat("Strength", explosion.strength);
+            attribute.SetInt("Type", explosion.type);
+            _vfx.SendEvent("OnExplode", attribute);
         }
         
         // Clearing the list makes each queued explosion play only once.

@@ -35,6 +35,11 @@ public class TriggerBoxAuthoring : MonoBehaviour
     {
         public override void Bake(TriggerBoxAuthoring authoring)
         {
+            // Declared before the early out, so moving or assigning a reference bakes the box again.
+            DependsOn(authoring.refA);
+            DependsOn(authoring.refB);
+            if (authoring.refA == null || authoring.refB == null) return;
+
             // With no transform usage, no transform components are added, so the box pose lives
             // only in Box.
             Entity entity = GetEntity(TransformUsageFlags.None);
