@@ -245,9 +245,8 @@ namespace UnityEngine.VFX
     // of the frame (World.Update), then prints with the properties as they are then and its own attributes.
     public class VisualEffect : Component
     {
-        static readonly List<VisualEffect> waiting = new();
+        static readonly List<(VisualEffect effect, string name, SortedDictionary<string, object> attributes)> waiting = new();
         readonly SortedDictionary<string, object> properties = new();
-        readonly List<(string name, SortedDictionary<string, object> attributes)> events = new();
 
         public void SetFloat(string name, float value) => properties[name] = value;
         public void SetInt(string name, int value) => properties[name] = value;
@@ -258,20 +257,13 @@ namespace UnityEngine.VFX
         public void SendEvent(string eventName) => SendEvent(eventName, null);
 
         // The attribute's values are copied, so it may be reused for the next event.
-        public void SendEvent(string eventName, VFXEventAttribute eventAttribute)
-        {
-            if (events.Count == 0) waiting.Add(this);
-            events.Add((eventName, new(eventAttribute?.values ?? new())));
-        }
+        public void SendEvent(string eventName, VFXEventAttribute eventAttribute) =>
+            waiting.Add((this, eventName, new(eventAttribute?.values ?? new())));
 
         internal static void UpdateAll()
         {
-            foreach (var vfx in waiting)
-            {
-                foreach (var (name, attributes) in vfx.events)
-                    Console.WriteLine(FormattableString.Invariant($"VisualEffect {vfx.gameObject.name}: {name} {string.Join(" ", vfx.properties.Concat(attributes).Select(p => $"{p.Key}={p.Value}"))}"));
-                vfx.events.Clear();
-            }
+            foreach (var (vfx, name, attributes) in waiting)
+                Console.WriteLine(FormattableString.Invariant($"VisualEffect {vfx.gameObject.name}: {name} {string.Join(" ", vfx.properties.Concat(attributes).Select(p => $"{p.Key}={p.Value}"))}"));
             waiting.Clear();
         }
     }
