@@ -60,14 +60,14 @@ public partial struct BaseDamageDetectionSystem : ISystem
             var position = transform.Position;
             // Moves the unit into the box's local frame, so the box test below is a plain per-axis
             // extent check whatever the box's rotation.
-            var s_pos = Unity.Mathematics.math.rotate(TriggerBox.inverseRotation, position - TriggerBox.position);
+            var localPoint = Unity.Mathematics.math.rotate(TriggerBox.inverseRotation, position - TriggerBox.position);
 
             var extents = TriggerBox.halfExtents;
 
             bool inside =
-                Unity.Mathematics.math.abs(s_pos.x) <= extents.x &&
-                Unity.Mathematics.math.abs(s_pos.y) <= extents.y &&
-                Unity.Mathematics.math.abs(s_pos.z) <= extents.z;
+                Unity.Mathematics.math.abs(localPoint.x) <= extents.x &&
+                Unity.Mathematics.math.abs(localPoint.y) <= extents.y &&
+                Unity.Mathematics.math.abs(localPoint.z) <= extents.z;
 
             if (!inside) return;
 
