@@ -23,8 +23,7 @@ public partial struct EnemySpawnSystem : ISystem
         foreach (var (ltw, point) in SystemAPI.Query<RefRO<LocalToWorld>>()
                      .WithAll<BaseTargetPoint>().WithEntityAccess())
         {
-            float3 p = ltw.ValueRO.Position;
-            pointPositions.Add(p);              // copies into the list's array
+            pointPositions.Add(ltw.ValueRO.Position);   // copies into the list's array
             pointEntities.Add(point);
         }
         // AsArray gives a view over the list's memory, so pointPositions must stay alive until the
